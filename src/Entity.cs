@@ -11,7 +11,7 @@ public abstract class Entity
     protected GameObject                       mRoot;
     protected Entity                           mParent;
     protected List<Entity>                     mChildren = new List<Entity>();
-    protected EntityConstraint.ConstraintData  mConstraints;
+    protected EntityConstraint.ConstraintData  mConstraints = EntityConstraint.DefaultConstraint();
     protected bool                             mSelected;
     /// <summary>
     /// Layer the root had at construction; restored when the entity is deselected.

@@ -41,7 +41,7 @@ public class EntityManager
             return instance;
         }
     }
-    public enum TargetingMode { Mouse, Camera }
+    public enum TargetingMode { Mouse, Camera, Disable }
     public Entity SelectedEntity
     {
         get { return mSelectedEntity; }

@@ -13,7 +13,7 @@ public class MeshEntity : Entity
 
     public string Filepath { get; set; }
 
-    public MeshEntity(string filepath) : base(null)
+    public MeshEntity(string filepath) : base((GameObject)null)
     {
         Filepath = filepath;
     }
@@ -24,7 +24,7 @@ public class MeshEntity : Entity
         PrefabName = saveData.prefabName;
     }
 
-    public MeshEntity(GameObject gameObject) : base (null)
+    public MeshEntity(GameObject gameObject) : base ((GameObject)null)
     {
         Filepath = "";
         PrefabName = gameObject.name;
@@ -67,7 +67,7 @@ public class MeshEntity : Entity
         GameObject prefab = Resources.Load<GameObject>(Filepath);
         if (prefab != null)
         {
-            GameObject go = Instantiate(prefab);
+            GameObject go = Object.Instantiate(prefab);
 
             if (go != null)
             {

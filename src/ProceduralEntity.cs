@@ -31,7 +31,7 @@ public class ProceduralEntity : Entity
     /// <summary>
     /// Constructor without any settings on a procedural entity.
     /// </summary>
-    public ProceduralEntity() : base(null) {
+    public ProceduralEntity() : base((GameObject)null) {
         Editable = true;
         IsWorkableArea = true;
     }
@@ -96,7 +96,7 @@ public class ProceduralEntity : Entity
             mLastNode = node;
 
             // Each segment gets its own material instance, so it can be recoloured on its own.
-            List<Material> segment = new() { Instantiate<Material>(Resources.Load<Material>("Materials/DefaultEntityMaterial")) };
+            List<Material> segment = new() { UnityEngine.Object.Instantiate<Material>(Resources.Load<Material>("Materials/DefaultEntityMaterial")) };
             mLocalMaterial.Add(mLastSegment.gameObject, segment);
         }
     }

@@ -38,6 +38,7 @@ public class StaticEntity : Entity
     public override void Perform()
     {
         SetConstraintData(EntityConstraint.DefaultConstraint());
+        Movable = Deletable = false;
 
         EntityManager.Instance.Register(mRoot, this);
         EntityConstraint.UpdateCache(mRoot);
