@@ -68,6 +68,8 @@ public abstract class HostTest : IDisposable
         return new Vector2(Screen.width * 0.5f + local.x * scale, Screen.height * 0.5f + local.y * scale);
     }
 
+    protected static void Near(Vector3 expected, Vector3 actual) { Assert.True(expected == actual, $"Expected {expected}, got {actual}."); }
+
     protected static List<Entity> Entities { get { return EntityManager.Instance.GetEntities(null); } }
 
     protected static Entity Find(string name) { return Entities.Find(entity => entity.PrefabName == name); }

@@ -28,7 +28,8 @@ namespace UnityEngine
         {
             get
             {
-                var p = persistent ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/.configurateur";
+                if (persistent != null) return persistent;
+                var p = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/.configurateur";
                 Directory.CreateDirectory(p);
                 return p;
             }
