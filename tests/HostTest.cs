@@ -41,7 +41,7 @@ public abstract class HostTest : IDisposable
     {
         Configurateur = Host.Start(requestSceneId);
         Configurateur.showDebugMessage = showDebugMessage;
-        NoException();
+        Run("wait 1");
         return Configurateur;
     }
 

@@ -11,12 +11,13 @@ public static class Host
     public static void Main(string[] args)
     {
         Start(args.Length > 0 ? short.Parse(args[0]) : (short)0);
+        StandIn.Frame();
         Run(Console.In);
     }
 
     /// <summary>
-    /// Builds the scene (canvas, camera, floor, wall template, Configurateur) and plays its first
-    /// frame.
+    /// Builds the scene (canvas, camera, floor, wall template, Configurateur); Unity starts it in
+    /// the first frame.
     /// </summary>
     public static Configurateur Start(short requestSceneId)
     {
@@ -53,7 +54,6 @@ public static class Host
         configurateur.splashscreenAndroid = new Texture2D(1, 1);
         configurateur.splashscreenStandalone = new Texture2D(1, 1);
         configurateur.requestSceneId = requestSceneId;
-        StandIn.Frame();
         return configurateur;
     }
 
