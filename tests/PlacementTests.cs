@@ -101,6 +101,13 @@ public class PlacementTests : HostTest
         Assert.Same(table, lamp.Parent);
         table.Set(new Vector3(1, 0, -2));
         Near(new Vector3(1, 0.5f, -2.2f), lamp.Position);
+        // A chair may not stand on a table: it stays where its constraints last allowed.
+        Entity chair = Create("Chair", new Vector3(-2, 0, -2));
+        from = Pixel(new Vector3(-2, 0, -2));
+        to = Pixel(new Vector3(1, 0.5f, -1.8f));
+        Run($"touch 0 {from.x} {from.y}", $"move 0 {to.x} {to.y}", "release 0");
+        Assert.Null(chair.Parent);
+        Near(new Vector3(-2, 0, -2), chair.Position);
     }
 
     [Fact]
