@@ -41,9 +41,9 @@ public class FirstPersonCamera : EntityCamera {
         }
 
         set {
-            // Yaw goes to the body and pitch to the camera, in world space, so roll is dropped.
+            // Yaw goes to the body and pitch to the camera, within the body, so roll is dropped.
             mPlayer.transform.rotation = Quaternion.Euler(0f, value.eulerAngles.y, 0f);
-            mCamera.transform.rotation = Quaternion.Euler(value.eulerAngles.x, 0f, 0f) ;
+            mCamera.transform.localRotation = Quaternion.Euler(value.eulerAngles.x, 0f, 0f) ;
         }
     }
 

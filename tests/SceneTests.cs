@@ -86,7 +86,8 @@ public class SceneTests : HostTest
         Run("press Default");
         Find("Table 0").SetCustomColor(Color.red);
         Find("Siege 0").SetParent(Find("Table 0"));
-        Run("press Save", "press New", "press Load");
+        Run("look 54 0", "press Save", "look -54 0", "press New", "press Load");
+        Near(Vector3.right, GUIManager.Instance.ActiveCamera.transform.forward);
         Assert.Equal(7, Entities.Count);
         Assert.Equal(Color.red, Find("Table 0").CustomColor);
         Assert.Same(Find("Table 0"), Find("Siege 0").Parent);
