@@ -19,7 +19,6 @@ namespace UnityEngine
         public Vector3[] vertices { get => (Vector3[])v.Clone(); set { v = (Vector3[])value.Clone(); RecalculateBounds(); } }
         public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])value.Clone(); }
         public int[] triangles { get => (int[])t.Clone(); set { t = (int[])value.Clone(); RecalculateBounds(); } }
-        public int vertexCount => v.Length;
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetTriangles(List<int> triangles, int submesh) => this.triangles = triangles.ToArray();

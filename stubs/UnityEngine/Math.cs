@@ -58,16 +58,10 @@ namespace UnityEngine
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float Angle(Vector3 from, Vector3 to)
         {
             float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
             return d < 1e-15f ? 0 : (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1, 1)) * Mathf.Rad2Deg;
-        }
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n)
-        {
-            float s = Dot(n, n);
-            return s < Mathf.Epsilon ? v : v - n * (Dot(v, n) / s);
         }
         // Turns current's direction towards target's by at most maxRadiansDelta and its length by at most maxMagnitudeDelta.
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
@@ -190,7 +184,6 @@ namespace UnityEngine
         public Matrix4x4 inverse => SN.Matrix4x4.Invert(N(this), out var r) ? M(r) : new Matrix4x4();
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        public Vector3 MultiplyPoint(Vector3 p) => MultiplyPoint3x4(p) / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
         public Vector3 MultiplyVector(Vector3 v) => new Vector3(
             m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => M(N(a) * N(b));
@@ -211,7 +204,6 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI, Infinity = float.PositiveInfinity, NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI / 180f, Rad2Deg = 180f / PI;
-        public static readonly float Epsilon = float.Epsilon;
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
@@ -226,8 +218,6 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
-        public static float Clamp01(float v) => Clamp(v, 0, 1);
-        public static bool Approximately(float a, float b) => Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8);
     }
 
     public struct Plane
@@ -246,7 +236,6 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { c = center; e = size * 0.5f; }
         public Vector3 center { get => c; set => c = value; }
         public Vector3 size { get => e * 2; set => e = value * 0.5f; }
-        public Vector3 extents { get => e; set => e = value; }
         public Vector3 min { get => c - e; set => SetMinMax(value, max); }
         public Vector3 max { get => c + e; set => SetMinMax(min, value); }
         public void SetMinMax(Vector3 min, Vector3 max) { e = (max - min) * 0.5f; c = min + e; }
@@ -269,15 +258,10 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
         public static Color white => new Color(1, 1, 1);
-        public static Color black => new Color(0, 0, 0);
         public static Color red => new Color(1, 0, 0);
         public static Color green => new Color(0, 1, 0);
         public static Color blue => new Color(0, 0, 1);
         public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
-        public static Color cyan => new Color(0, 1, 1);
-        public static Color magenta => new Color(1, 0, 1);
-        public static Color grey => new Color(0.5f, 0.5f, 0.5f);
-        public static Color clear => new Color(0, 0, 0, 0);
         public static bool operator ==(Color x, Color y) { float dr = x.r - y.r, dg = x.g - y.g, db = x.b - y.b, da = x.a - y.a; return dr * dr + dg * dg + db * db + da * da < 1e-10f; }
         public static bool operator !=(Color x, Color y) => !(x == y);
         public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;

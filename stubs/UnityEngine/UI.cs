@@ -43,7 +43,6 @@ namespace UnityEngine.Events
     {
         UnityAction calls;
         public void AddListener(UnityAction call) => calls += call;
-        public void RemoveListener(UnityAction call) => calls -= call;
         public void Invoke() => calls?.Invoke();
     }
 }
