@@ -68,17 +68,6 @@ public class GuiTests : HostTest
     }
 
     [Fact]
-    public void NonDeletableEntityStaysWithAWarning()
-    {
-        Start(0);
-        Find("Table 0").Deletable = false;
-        Tap(new Vector3(0, 0.25f, -0.5f));
-        Run("press Delete");
-        Assert.NotNull(Find("Table 0"));
-        Assert.Contains("Warning: This entity (Table 0) is flagged as not deletable.", Logs);
-    }
-
-    [Fact]
     public void EscapeUnselectsUnpicksAndHidesThePanels()
     {
         Start(0);

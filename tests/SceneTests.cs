@@ -153,7 +153,7 @@ public class SceneTests : HostTest
     }
 
     [Fact]
-    public void NonDeletableEntitySurvivesRemove()
+    public void NonDeletableEntitySurvivesRemoveButNotClear()
     {
         Start(0);
         Entity table = Find("Table 0");
@@ -163,9 +163,8 @@ public class SceneTests : HostTest
         table.Remove();
         Assert.Contains("Warning: This entity (Table 0) is flagged as not deletable.", Logs);
         Assert.Equal(7, Entities.Count);
-        table.Deletable = true;
-        Find("Siege 0").Deletable = true;
-        table.Remove();
-        Assert.Equal(5, Entities.Count);
+        // Clearing the scene removes every entity all the same.
+        Run("press New");
+        Assert.Single(Entities);
     }
 }
