@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) => Clone(original, null, true);
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, true);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays);
 
         internal virtual Object Dup() => (Object)MemberwiseClone();
@@ -109,7 +108,6 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type) => Found(type).ToArray();
         public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T)).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => Found(type).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => (T)Found(typeof(T)).FirstOrDefault();
         static IEnumerable<Object> Found(Type t) => GameObject.Scene().SelectMany(g => g.comps.Prepend<Object>(g)).Where(t.IsInstanceOfType);
     }
@@ -123,7 +121,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { nm = name; comps.Add(tr = new Transform { go = this }); all.Add(this); }
-        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
 
         public Transform transform => tr;
         public GameObject gameObject => this;
@@ -157,7 +154,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => comps.FirstOrDefault(type.IsInstanceOfType);
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => Tree(includeInactive).OfType<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).OfType<T>().ToArray();
@@ -189,11 +185,9 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.tr;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => go.GetComponentsInChildren(results);
     }
 
     public class Behaviour : Component

@@ -22,12 +22,9 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => p == null ? ls : Vector3.Scale(p.lossyScale, ls);
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Matrix4x4 localToWorldMatrix => p == null ? Matrix4x4.TRS(lp, lr, ls) : p.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public Transform parent { get => p; set => SetParent(value); }
         public Transform root => p == null ? this : p.root;
         public int childCount => ch.Count;
         public Transform GetChild(int index) => ch[index];
