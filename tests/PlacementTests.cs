@@ -50,8 +50,12 @@ public class PlacementTests : HostTest
     [Fact]
     public void PlugSnapsToTheMiddleOfItsWallBand()
     {
-        Start(1);
+        // A table's front face is tried as a wall: its band lies below the floor.
+        Start(0);
         Run("click ToggleToolbox", "click Item Plug");
+        Tap(new Vector3(0, 0.25f, -0.5f));
+        Assert.False(GUIManager.Instance.Reticle.Valid);
+        Run("key Escape", "press New", "click ToggleToolbox", "click Item Plug");
         // One visible magnet on each surface that can hold a wall item: the floor and four walls.
         Assert.Equal(5, GameObject.Find("Visible constraints").transform.childCount);
         Run("key Escape");

@@ -108,7 +108,8 @@ namespace UnityEngine
     }
 
     // Load(path) reads dataPath/Resources/path + .json/.txt (TextAsset), .mat (Material, white) or
-    // .prefab (GameObject asset, one line per object: "path[: Component, ...]", empty path for the root).
+    // .prefab (GameObject asset, one line per object: "path[: Component, ...]", empty path for the root;
+    // "MeshFilter(Cube)" holds the built-in cube mesh).
     public static class Resources
     {
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
@@ -140,9 +141,13 @@ namespace UnityEngine
                 foreach (var s in parts[0].Split('/', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                     t = t.Find(s) ?? Child(t, s);
                 if (parts.Length > 1)
-                    foreach (var c in parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
-                        t.gameObject.AddComponent(typeof(Object).Assembly.GetType("UnityEngine." + c) ?? typeof(Object).Assembly.GetType("UnityEngine.UI." + c)
+                    foreach (var entry in parts[1].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    {
+                        var c = entry.Split('(')[0];
+                        var added = t.gameObject.AddComponent(typeof(Object).Assembly.GetType("UnityEngine." + c) ?? typeof(Object).Assembly.GetType("UnityEngine.UI." + c)
                             ?? throw new InvalidDataException("Unknown component " + c));
+                        if (entry == "MeshFilter(Cube)") ((MeshFilter)added).sharedMesh = Mesh.Cube();
+                    }
             }
             return root;
         }
