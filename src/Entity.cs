@@ -248,9 +248,8 @@ public abstract class Entity
         if (!Deletable) { Debug.LogWarning("This entity (" + PrefabName + ") is flagged as not deletable."); return; }
         EntityManager manager = EntityManager.Instance;
         if (manager.SelectedEntity == this) manager.SelectedEntity = null;
-        // Index 0 is re-read each time because each child's Remove takes it out of mChildren; a
-        // non-deletable child is never removed, so this loop would not end.
-        while (mChildren.Count > 0) { mChildren[0].Remove(); }
+        // Each child is removed once; a child that stays (non-deletable or static) is detached.
+        foreach (Entity child in mChildren.ToArray()) { child.Remove(); child.SetParent(null); }
         mParent?.RemoveChild(this);
         manager.Unregister(mRoot);
         Object.Destroy(mRoot);

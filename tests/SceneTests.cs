@@ -167,4 +167,19 @@ public class SceneTests : HostTest
         Run("press New");
         Assert.Single(Entities);
     }
+
+    [Fact]
+    public void RemovingAnEntityDetachesTheChildThatStays()
+    {
+        Start(0);
+        Entity table = Find("Table 0"), kept = Find("Siege 0");
+        Find("Siege 1").SetParent(table);
+        kept.SetParent(table);
+        kept.Deletable = false;
+        table.Remove();
+        Assert.Null(Find("Table 0"));
+        Assert.Null(Find("Siege 1"));
+        Assert.Same(kept, Find("Siege 0"));
+        Assert.Null(kept.Parent);
+    }
 }
