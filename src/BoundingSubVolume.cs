@@ -95,9 +95,9 @@ public class BoundingSubVolume
 	{
 		UpdateBufferGameObject(target);
 		Mesh OBBMesh = new Mesh();
-		// The origin moves back by expand/2 on each world axis, while each edge grows by expand
-		// along the normal of the other two edges.
-		Vector3 expandedOrigin = mSubVolumeOrigin - Vector3.one * expand * 0.5f;
+		// Each edge grows by expand along the normal of the other two edges, and the origin moves
+		// back by expand/2 along each of those normals.
+		Vector3 expandedOrigin = mSubVolumeOrigin - (Vector3.Cross(v, w).normalized + Vector3.Cross(w, u).normalized + Vector3.Cross(u, v).normalized) * expand * 0.5f;
 		Vector3 eu = u + Vector3.Cross(v, w).normalized * expand;
 		Vector3 ev = v + Vector3.Cross(w, u).normalized * expand;
 		Vector3 ew = w + Vector3.Cross(u, v).normalized * expand;

@@ -147,9 +147,7 @@ public class DefaultGameManager : InputManager
 
 		Reticle reticle = GUIManager.Instance.Reticle;
 
-        // toolbox is dereferenced here before the null check a few lines below, so a missing
-        // toolbox throws at this point.
-        if (toolbox.HasItemSelected && !reticle.Visible) {
+        if (toolbox != null && toolbox.HasItemSelected && !reticle.Visible) {
             reticle.Visible = true;
             return;
         }
@@ -179,14 +177,14 @@ public class DefaultGameManager : InputManager
             }
         }
         
-        else if (!toolbox.HasItemSelected && mScene.Select(out entity)){ // User try to select an item, ray hit an object
+        else if ((toolbox == null || !toolbox.HasItemSelected) && mScene.Select(out entity)){ // User try to select an item, ray hit an object
             reticle.SetOffset (entity);
             Print ("Entity selected : " + entity);
         }
 
         else if (mScene.Unselect()) // True if an entity was unselected
         {
-            toolbox.UnpickItem();
+            if (toolbox != null) toolbox.UnpickItem();
             Print("Entity unselected.");
         }
     }
@@ -243,9 +241,8 @@ public class DefaultGameManager : InputManager
 
 		// Rotation mode
         if (Input.touchCount == 2 && mScene.SelectedEntity != null) {
-			// Assumes finger ids 0 and 1, and that the index into Input.touches matches the finger
-			// id.
-			int untouchFingerId = (touch.fingerId == 0) ? 1 : 0;
+			// The index in Input.touches of the finger that stays down.
+			int untouchFingerId = (Input.touches[0].fingerId == touch.fingerId) ? 1 : 0;
             reticle.SetOffset(mScene.SelectedEntity, Input.touches[untouchFingerId].position);
 
 		 // Drag mode

@@ -81,7 +81,6 @@ public abstract class Entity
         Visible = saveData.visible;
         Deletable = saveData.deletable;
         Selectable = saveData.selectable;
-        Movable = saveData.movable;
         IsWorkableArea = false;
         // Alpha 0 is the save marker for "no custom colour", matching the value written by
         // SaveData.
@@ -90,9 +89,10 @@ public abstract class Entity
             // We do not want to enable color if the custom color is not even set!
             SetCustomColor(saveData.customColor);
         }
-        // Rotation is applied relative to the new object's identity rotation; Set returns early if
-        // the loaded entity is not movable.
+        // Rotation is applied relative to the new object's identity rotation; the movable flag is
+        // set afterwards, so an entity that is not movable still takes its saved place.
         Set(saveData.transform.position, Quaternion.Euler(saveData.transform.rotation));
+        Movable = saveData.movable;
     }
 
     public enum Type { MeshEntity, ProceduralEntity, StaticEntity }
@@ -253,6 +253,8 @@ public abstract class Entity
         mParent?.RemoveChild(this);
         manager.Unregister(mRoot);
         Object.Destroy(mRoot);
+        Object.Destroy(mLocalSelectionMaterial);
+        if (mCustomColor != null) Object.Destroy(mCustomColor);
     }
     public void ResetCustomColor()
     {
@@ -315,7 +317,7 @@ public abstract class Entity
     }
     /// <summary>
     /// Rebuilds materials and layers for go and every descendant GameObject; root supplies the
-    /// colour and cached materials.
+    /// selection state, colour and cached materials.
     /// </summary>
     private void UpdateHierarchy(GameObject go, Entity root)
     {
@@ -324,18 +326,17 @@ public abstract class Entity
         {
             // We update the directly attached go child and its own children, childrens are NOT individual entity.
             Material[] materials = new Material[meshrenderer.materials.Length];
-            if (Selectable) // If entity is selectable
+            if (root.Selectable) // If entity is selectable
             {
-                if (mSelected) // If the entity is selected
+                if (root.mSelected) // If the entity is selected
                 {
                     // Layer 8 marks selected objects.
                     go.layer = 8; // SELECTION layer
                     Color color = root.mCustomColor != null ? root.mCustomColor.GetColor("_Color") : Color.white;
                     root.mLocalSelectionMaterial.SetColor("_EmissionColor", color);
-                    if (this is MeshEntity)
+                    if (root is MeshEntity)
                     {
                         // Add Object Outline Surface
-                        // PS the code below has a bug when an entity possess sub child with custom color
                         for (int i = 0; i < materials.Length; ++i) materials[i] = root.mLocalSelectionMaterial;
                     }
                     else // Procedural entity
@@ -347,7 +348,7 @@ public abstract class Entity
                 else // Entity is not/no longer selected
                 {
                     // Restores the layer saved at construction.
-                    go.layer = mLocalLayer;
+                    go.layer = root.mLocalLayer;
                     if (root.mCustomColor != null) // If the custom color is not null, assign
                     {
                         for (int i = 0; i < materials.Length; ++i) materials[i] = root.mCustomColor;

@@ -43,7 +43,7 @@ public class EntityCamera {
     private Type mType;
 
     /// <summary>
-    /// Setting this also makes this camera the GUI's active camera, even when deactivating it.
+    /// Setting this also makes this camera the GUI's active camera; deactivating it clears it.
     /// </summary>
     public virtual bool Active { 
         get {
@@ -52,7 +52,7 @@ public class EntityCamera {
 
         set {
             mCamera.gameObject.SetActive (value);
-            GUIManager.Instance.ActiveCamera = mCamera;
+            GUIManager.Instance.ActiveCamera = value ? mCamera : null;
         }
     }
 

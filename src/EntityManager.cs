@@ -48,10 +48,9 @@ public class EntityManager
         set
         {
             // The previous entity is deselected first so only one entity is selected at a time.
-            if (value != mSelectedEntity && mSelectedEntity != null) mSelectedEntity.Select = false;
+            if (value != mSelectedEntity && mSelectedEntity != null && value?.Selectable != false) mSelectedEntity.Select = false;
             if (value == null) { mSelectedEntity = null; return; }
-            // A non-selectable value leaves the current selection unchanged, though the previous
-            // one has already been deselected.
+            // A non-selectable value leaves the current selection unchanged.
             if (value.Selectable)
             {
                 value.Select = true;
@@ -123,9 +122,9 @@ public class EntityManager
             // Registered before the first yield so later requests for the same URL attach here and
             // do not start a second download.
             mLoadingObjects[url] = this;
-            UnityWebRequest webRequest = UnityWebRequest.Get(url);
+            using UnityWebRequest webRequest = UnityWebRequest.Get(url);
             yield return webRequest.SendWebRequest();
-            if (webRequest.isDone && !webRequest.isHttpError)
+            if (webRequest.isDone && !webRequest.isNetworkError && !webRequest.isHttpError)
             {
                 // Files are keyed by the last URL segment, so two URLs ending in the same name
                 // overwrite each other.
@@ -150,6 +149,7 @@ public class EntityManager
                         Debug.LogError("Unable to load " + url + ".");
                         // Failure drops the in-flight entry so a later request can retry.
                         mLoadingObjects.Remove(url);
+                        Destroy(gameObject);
                         return;
                     }
                     Debug.Log("Android mesh loading...");
@@ -161,6 +161,8 @@ public class EntityManager
                     mLoadingObjects.Remove(url);
                     Relay(obj);
                 };
+                // The loader is destroyed by the callback, through Relay on success, once the
+                // import has finished.
                 importer.LoadSceneAsync(callback: callback);
             }
             else
@@ -169,9 +171,8 @@ public class EntityManager
                 Debug.LogError("An error has occured while loading " + url);
                 Debug.LogError(webRequest.error);
                 mLoadingObjects.Remove(url);
+                Destroy(gameObject);
             }
-            // Runs right after the import starts; it does not wait for the callback.
-            Destroy(gameObject);
         }
 
         private void Relay(GameObject go)
@@ -259,8 +260,8 @@ public class EntityManager
     {
         if(Physics.Raycast(camera.GetRay(TargetingMode.Mouse), out RaycastHit hit, Mathf.Infinity))
         {
-            // Any registered hit counts, including child meshes of an entity.
-            if(FindEntity(hit.collider.gameObject, false) is Entity target)
+            // Any registered hit on a selectable entity counts, including child meshes of an entity.
+            if(FindEntity(hit.collider.gameObject, false) is Entity target && target.Selectable)
             {
                 entity = SelectedEntity = target;
                 return SelectedEntity != null;

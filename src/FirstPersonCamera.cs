@@ -19,7 +19,7 @@ public class FirstPersonCamera : EntityCamera {
         // alone.
         set {
             mPlayer.SetActive(value);
-            GUIManager.Instance.ActiveCamera = mCamera;
+            GUIManager.Instance.ActiveCamera = value ? mCamera : null;
         }
     }
 
@@ -42,8 +42,10 @@ public class FirstPersonCamera : EntityCamera {
 
         set {
             // Yaw goes to the body and pitch to the camera, within the body, so roll is dropped.
+            // The pitch is kept, as Rotate counts it, so the next Rotate goes on from it.
             mPlayer.transform.rotation = Quaternion.Euler(0f, value.eulerAngles.y, 0f);
             mCamera.transform.localRotation = Quaternion.Euler(value.eulerAngles.x, 0f, 0f) ;
+            mCameraXRotation = -Mathf.DeltaAngle(0f, value.eulerAngles.x);
         }
     }
 
@@ -71,15 +73,15 @@ public class FirstPersonCamera : EntityCamera {
 
         // Keeps the camera's former world position, since the body sits 0.75 below it.
         contoller.transform.position = cameraPosition - mCamera.transform.localPosition;
-        contoller.transform.rotation = cameraRotation;
+        contoller.transform.rotation = Quaternion.Euler(0f, cameraRotation.eulerAngles.y, 0f);
 
-        // Starts at zero pitch even if the camera was pitched before, since its local rotation was
-        // reset to identity.
+        // The body takes the camera's yaw only, and the view starts at zero pitch even if the
+        // camera was pitched before, since its local rotation was reset to identity.
         mCameraXRotation = 0;
     }
 
     public override void Destroy () {
-        Active = false; // Will set GUI camera as active camera
+        Active = false; // Will clear the GUI's active camera
         UnityEngine.Object.Destroy (mPlayer);
     }
 

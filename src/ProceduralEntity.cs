@@ -42,7 +42,6 @@ public class ProceduralEntity : Entity
     /// <param name="saveData"></param>
     public ProceduralEntity(SaveData saveData) : base(saveData)
     {
-        Editable = false;
         IsWorkableArea = true;
 
         // make them reverse order into the nodes
@@ -56,6 +55,7 @@ public class ProceduralEntity : Entity
             // Saved positions are already root-local, so no transform is applied.
             AddNode(node.Position, false);
         }
+        Editable = false;
     }
     //==========
     public override void Perform()

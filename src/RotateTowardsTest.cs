@@ -10,7 +10,7 @@ public class RotateTowardsTest : MonoBehaviour
 		// Scaling by deltaTime makes speed a rate in radians per second.
 		float step = speed * Time.deltaTime;
 		// maxMagnitudeDelta 0 keeps the length of forward unchanged.
-		Vector3 newDir = Vector3.RotateTowards(transform.forward, target.transform.position, step, 0);
+		Vector3 newDir = Vector3.RotateTowards(transform.forward, target.transform.position - transform.position, step, 0);
 		transform.rotation = Quaternion.LookRotation(newDir);
 		Debug.DrawRay(transform.position, target.transform.position - transform.position, Color.blue);
 	}

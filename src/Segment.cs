@@ -147,6 +147,8 @@ public class Segment
 
         mesh.SetNormals(normals);
 
+        // The mesh of the previous call is replaced, so it is destroyed.
+        if (mObject.GetComponent<MeshFilter>().sharedMesh != null) Object.Destroy(mObject.GetComponent<MeshFilter>().sharedMesh);
         mObject.GetComponent<MeshFilter>().mesh = mesh;
         // Loads the shared default material; the per-segment copies are held in the entity's
         // material cache.

@@ -22,12 +22,12 @@ public class StaticEntity : Entity
     public StaticEntity(SaveData saveData) : base (saveData)
     {
         // The root made by the base constructor is discarded, and an existing scene object found
-        // by prefab name takes its place.
+        // by prefab name takes its place, or an empty one of that name when there is none.
         EntityManager.Instance.Unregister(mRoot);
         GameObject.Destroy(mRoot);
 
         // swap root to the one specified
-        mRoot = GameObject.Find(saveData.prefabName);
+        mRoot = GameObject.Find(saveData.prefabName) ?? new GameObject(saveData.prefabName);
 
         // A zero alpha means no custom colour was saved.
         if(saveData.customColor.a > 0)

@@ -61,6 +61,14 @@ public class ModelTests : HostTest
         new MeshEntity("missing.gltf") { PrefabName = "Missing" }.Perform();
         Assert.Contains(Logs, log => log.StartsWith("Error: An error has occured while loading"));
         Assert.Null(Model("Missing"));
+        // A connection that fails is a download error, not a file to import.
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        string closed = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/closed.gltf";
+        port.Stop();
+        new MeshEntity(closed) { PrefabName = "Closed" }.Perform();
+        Assert.Contains("Error: An error has occured while loading " + closed, Logs);
+        Assert.False(File.Exists(Path.Combine(Folder, "closed.gltf")));
         string streamingAssets = Application.streamingAssetsPath;
         Application.streamingAssetsPath = Folder;
         File.WriteAllText(Path.Combine(Folder, "broken.gltf"), "{ not gltf");

@@ -75,6 +75,12 @@ public class PlacementTests : HostTest
         Assert.Equal(8, GameObject.Find("Table 0").transform.Find("Mesh").gameObject.layer);
         Run("wait 1");
         Assert.Contains("Delete", StandIn.Drawn);
+        // An entity that is not selectable leaves the selection as it is.
+        Entity chair = Find("Siege 0");
+        chair.Selectable = false;
+        EntityManager.Instance.SelectedEntity = chair;
+        Assert.Same(table, EntityManager.Instance.SelectedEntity);
+        Assert.True(table.Select);
         Tap(new Vector3(0, 0, -5));
         Assert.Null(EntityManager.Instance.SelectedEntity);
         Run("wait 1");
@@ -168,6 +174,11 @@ public class PlacementTests : HostTest
         Run("look 0 30", "look 0 30");
         Transform camera = GUIManager.Instance.ActiveCamera.transform;
         Assert.Equal(Mathf.Sin(60 * Mathf.Deg2Rad), (camera.localRotation * Vector3.forward).y, 3);
+        // A pitched camera gives the body its yaw alone and starts level.
+        var tilted = new GameObject("Tilted").AddComponent<Camera>();
+        tilted.transform.rotation = Quaternion.Euler(30, 90, 0);
+        new FirstPersonCamera(tilted).Rotate(0, 10);
+        Near(new Vector3(Mathf.Cos(10 * Mathf.Deg2Rad), Mathf.Sin(10 * Mathf.Deg2Rad), 0), tilted.transform.forward);
     }
 
     private static Vector3 FloorUnder(Vector2 pixel)

@@ -20,15 +20,17 @@ public class SceneScriptTests : HostTest
     [Fact]
     public void RotateTowardsTestTurnsAStepPerFrame()
     {
+        // Away from the origin, the target lies toward -x, though its position points to +x.
         var target = new GameObject("Target");
         target.transform.position = new Vector3(10, 0, 0);
         var script = new GameObject("Turner").AddComponent<RotateTowardsTest>();
+        script.transform.position = new Vector3(20, 0, 0);
         script.target = target;
         script.speed = 60 * 10 * Mathf.Deg2Rad;
         StandIn.Frame();
-        Assert.Equal(10, Vector3.Angle(script.transform.forward, Vector3.forward), 2);
+        Assert.Equal(80, Vector3.Angle(script.transform.forward, Vector3.left), 2);
         StandIn.Frame();
-        Assert.Equal(20, Vector3.Angle(script.transform.forward, Vector3.forward), 2);
+        Assert.Equal(70, Vector3.Angle(script.transform.forward, Vector3.left), 2);
     }
 
     [Fact]

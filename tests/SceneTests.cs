@@ -86,9 +86,12 @@ public class SceneTests : HostTest
         Run("press Default");
         Find("Table 0").SetCustomColor(Color.red);
         Find("Siege 0").SetParent(Find("Table 0"));
-        Run("look 54 0", "press Save", "look -54 0", "press New", "press Load");
-        Near(Vector3.right, GUIManager.Instance.ActiveCamera.transform.forward);
+        Find("Siege 1").Movable = false;
+        // Turned a quarter to the right and pitched 20° up; a later look goes on from that pitch.
+        Run("look 54 12", "press Save", "look -54 -12", "press New", "press Load", "look 0 6");
+        Near(new Vector3(Mathf.Cos(30 * Mathf.Deg2Rad), Mathf.Sin(30 * Mathf.Deg2Rad), 0), GUIManager.Instance.ActiveCamera.transform.forward);
         Assert.Equal(7, Entities.Count);
+        Near(new Vector3(0.9f, 0, 0), Find("Siege 1").Position);
         Assert.Equal(Color.red, Find("Table 0").CustomColor);
         Assert.Same(Find("Table 0"), Find("Siege 0").Parent);
         Near(new Vector3(-0.9f, 0, 0), Find("Siege 0").Position);
@@ -119,6 +122,11 @@ public class SceneTests : HostTest
         Assert.IsType<StaticEntity>(loaded);
         Assert.True(loaded.CompareGameObject(cupboard));
         Assert.False(loaded.Movable || loaded.Deletable);
+        // Without its object, the static entity comes back on an empty one of its name.
+        Object.Destroy(cupboard);
+        Run("press New", "press Load");
+        Assert.IsType<StaticEntity>(Find("Cupboard"));
+        Assert.NotNull(Find("Walls(Clone)"));
     }
 
     [Fact]

@@ -218,6 +218,7 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+        public static float DeltaAngle(float current, float target) { float d = (target - current) % 360f; if (d < 0) d += 360f; return d > 180f ? d - 360f : d; }
     }
 
     public struct Plane

@@ -9,14 +9,15 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         public string url { get; set; }
         public bool isDone { get; private set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
-        public bool isHttpError => error != null; // also for a missing file or a failed connection
+        public bool isHttpError => responseCode >= 400; // also for a missing file
+        public bool isNetworkError => error != null && responseCode == 0; // no answer: a failed connection
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
@@ -44,5 +45,7 @@ namespace UnityEngine.Networking
             isDone = true;
             return new UnityWebRequestAsyncOperation();
         }
+
+        public void Dispose() { }
     }
 }
