@@ -96,11 +96,11 @@ public class BoundingSubVolume
 		UpdateBufferGameObject(target);
 		Mesh OBBMesh = new Mesh();
 		// Each edge grows by expand along the normal of the other two edges, and the origin moves
-		// back by expand/2 along each of those normals.
-		Vector3 expandedOrigin = mSubVolumeOrigin - (Vector3.Cross(v, w).normalized + Vector3.Cross(w, u).normalized + Vector3.Cross(u, v).normalized) * expand * 0.5f;
+		// back by half of each growth.
 		Vector3 eu = u + Vector3.Cross(v, w).normalized * expand;
 		Vector3 ev = v + Vector3.Cross(w, u).normalized * expand;
 		Vector3 ew = w + Vector3.Cross(u, v).normalized * expand;
+		Vector3 expandedOrigin = mSubVolumeOrigin - (eu - u + ev - v + ew - w) * 0.5f;
 		var vertexData = new Vector3[] // On défini tous les points qui composeront les faces du cube (4 points par face * 6 faces = 24)
 		{
 			expandedOrigin, expandedOrigin + eu, expandedOrigin + ev,

@@ -148,8 +148,9 @@ public class Segment
         mesh.SetNormals(normals);
 
         // The mesh of the previous call is replaced, so it is destroyed.
-        if (mObject.GetComponent<MeshFilter>().sharedMesh != null) Object.Destroy(mObject.GetComponent<MeshFilter>().sharedMesh);
-        mObject.GetComponent<MeshFilter>().mesh = mesh;
+        MeshFilter filter = mObject.GetComponent<MeshFilter>();
+        if (filter.sharedMesh != null) Object.Destroy(filter.sharedMesh);
+        filter.mesh = mesh;
         // Loads the shared default material; the per-segment copies are held in the entity's
         // material cache.
         mObject.GetComponent<MeshRenderer>().material = Resources.Load("Materials/DefaultEntityMaterial") as Material;
