@@ -83,12 +83,12 @@ public class BoundingSubVolume
 		float dotDU = Vector3.Dot(d, u), dotDV = Vector3.Dot(d, v), dotDW = Vector3.Dot(d, w);
 		// The point is inside when its projection on each edge satisfies 0 ≤ d·e ≤ e·e, within the
 		// tolerance. This is a box test only if u, v and w are orthogonal.
-		bool isContainingInWallcorner =
+		bool isInside =
 			dotDU >= -_DotproductTolerance && dotDU <= dotUU + _DotproductTolerance &&
 			dotDV >= -_DotproductTolerance && dotDV <= dotVV + _DotproductTolerance &&
 			dotDW >= -_DotproductTolerance && dotDW <= dotWW + _DotproductTolerance;
-		DrawSubBounds(mSubVolumeOrigin, u, v, w, isContainingInWallcorner ? Color.green : Color.red);
-		return isContainingInWallcorner;
+		DrawSubBounds(mSubVolumeOrigin, u, v, w, isInside ? Color.green : Color.red);
+		return isInside;
 	}
 
 	public Mesh GetOBBMesh(GameObject target, float expand = 0, bool fixLocalMatrix = false)

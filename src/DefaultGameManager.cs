@@ -242,8 +242,8 @@ public class DefaultGameManager : InputManager
 		// Rotation mode
         if (Input.touchCount == 2 && mScene.SelectedEntity != null) {
 			// The index in Input.touches of the finger that stays down.
-			int untouchFingerId = (Input.touches[0].fingerId == touch.fingerId) ? 1 : 0;
-            reticle.SetOffset(mScene.SelectedEntity, Input.touches[untouchFingerId].position);
+			int remainingTouchIndex = (Input.touches[0].fingerId == touch.fingerId) ? 1 : 0;
+            reticle.SetOffset(mScene.SelectedEntity, Input.touches[remainingTouchIndex].position);
 
 		 // Drag mode
         } else if (Input.touchCount == 1) { 
@@ -273,8 +273,8 @@ public class DefaultGameManager : InputManager
 			if (mLast2FingersOrientation.magnitude > 0) {
 				// The angle is measured from new to old, so the sign is the reverse of the
 				// fingers' turn direction.
-				var cameraAngle = Vector2.SignedAngle (newOrientation, mLast2FingersOrientation ) ;
-				EntityManager.Instance.SelectedEntity?.RotateOnAxis(Vector3.up, cameraAngle);
+				var angle = Vector2.SignedAngle (newOrientation, mLast2FingersOrientation ) ;
+				EntityManager.Instance.SelectedEntity?.RotateOnAxis(Vector3.up, angle);
 			}
 			mLast2FingersOrientation = newOrientation;
 		}

@@ -292,9 +292,9 @@ public abstract class Entity
     {
         Collider primary = mRoot.GetComponent<Collider>();
         if(primary != null) { primary.enabled    = value; }
-        List<Collider> infoForChildren = new List<Collider>();
-        mRoot.GetComponentsInChildren(infoForChildren);
-        foreach(Collider collider in infoForChildren) { collider.enabled = value; }
+        List<Collider> colliders = new List<Collider>();
+        mRoot.GetComponentsInChildren(colliders);
+        foreach(Collider collider in colliders) { collider.enabled = value; }
     }
     public void Update()
     {

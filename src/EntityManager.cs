@@ -211,9 +211,9 @@ public class EntityManager
     public void AttachModelFromUrl(EntityWebLoader.entityLoadedEvent entityHandler, string meshUrl)
     {
         GameObject gameObject = new GameObject("EntityLoader");
-        EntityWebLoader wg = gameObject.AddComponent<EntityWebLoader>();
-        wg.OnEntityLoaded += entityHandler;
-        wg.LoadUrl(meshUrl);
+        EntityWebLoader loader = gameObject.AddComponent<EntityWebLoader>();
+        loader.OnEntityLoaded += entityHandler;
+        loader.LoadUrl(meshUrl);
     }
     public void RemoveAllEntities()
     {

@@ -167,11 +167,11 @@ public class EntityToolbox : ScriptableObject
         {
             GameObject btn = Instantiate(Resources.Load<GameObject>("ButtonTemplate"), content, false);
 
-            Button btn2 = btn.GetComponent<Button>();
+            Button button = btn.GetComponent<Button>();
 
-            btn2.name = "Item " + entityInfo.name;
+            button.name = "Item " + entityInfo.name;
 
-            Image img = btn2.GetComponent<Image>();
+            Image img = button.GetComponent<Image>();
 
             img.sprite = Sprite.Create(entityInfo.thumbnail,
                 new Rect(0.0f, 0.0f, entityInfo.thumbnail.width, entityInfo.thumbnail.height),
@@ -179,9 +179,9 @@ public class EntityToolbox : ScriptableObject
 
             // The lambda captures the loop variable. Since C# 5, foreach gives each iteration its
             // own copy, so every button picks its own entry.
-            btn2.onClick.AddListener(() => { PickItem(entityInfo); });
+            button.onClick.AddListener(() => { PickItem(entityInfo); });
 
-            mGameObjectButtons.Add(btn2);
+            mGameObjectButtons.Add(button);
         }
         // The deck is deactivated directly before Visible is set to false. Visible already starts
         // false, so the setter's guard skips and applies none of the closed-state UI.

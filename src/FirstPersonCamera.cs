@@ -61,19 +61,19 @@ public class FirstPersonCamera : EntityCamera {
         // Define first person camera target
         mCamera.transform.SetParent(mPlayer.transform);
 
-        var contoller = mPlayer.AddComponent<CharacterController>();
-        contoller.skinWidth = 0.1f;
-        contoller.stepOffset = 0.1f;
-        contoller.height = 1.5f;
-        contoller.radius = 0.5f;
+        var controller = mPlayer.AddComponent<CharacterController>();
+        controller.skinWidth = 0.1f;
+        controller.stepOffset = 0.1f;
+        controller.height = 1.5f;
+        controller.radius = 0.5f;
 
         // Eye at half the controller height, so 0.75 above the body origin.
-        mCamera.transform.localPosition = new Vector3(0f, contoller.height * 0.5f, 0f);
+        mCamera.transform.localPosition = new Vector3(0f, controller.height * 0.5f, 0f);
         mCamera.transform.localRotation = Quaternion.identity;
 
         // Keeps the camera's former world position, since the body sits 0.75 below it.
-        contoller.transform.position = cameraPosition - mCamera.transform.localPosition;
-        contoller.transform.rotation = Quaternion.Euler(0f, cameraRotation.eulerAngles.y, 0f);
+        controller.transform.position = cameraPosition - mCamera.transform.localPosition;
+        controller.transform.rotation = Quaternion.Euler(0f, cameraRotation.eulerAngles.y, 0f);
 
         // The body takes the camera's yaw only, and the view starts at zero pitch even if the
         // camera was pitched before, since its local rotation was reset to identity.

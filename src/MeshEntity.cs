@@ -99,10 +99,10 @@ public class MeshEntity : Entity
         SetOffset(mConstraints.positionoffset, mConstraints.rotationOffset);
 
         // ensure correct collider
-        Component[] childs = mObject.GetComponentsInChildren<MeshFilter>();
+        Component[] filters = mObject.GetComponentsInChildren<MeshFilter>();
         // Every mesh child without a collider gets a BoxCollider, so each part can be hit by
         // raycasts.
-        foreach (Component filter in childs)
+        foreach (Component filter in filters)
         {
             if (filter.gameObject.GetComponent<Collider>() == null)
             {

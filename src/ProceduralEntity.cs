@@ -96,8 +96,8 @@ public class ProceduralEntity : Entity
             mLastNode = node;
 
             // Each segment gets its own material instance, so it can be recoloured on its own.
-            List<Material> segment = new() { UnityEngine.Object.Instantiate<Material>(Resources.Load<Material>("Materials/DefaultEntityMaterial")) };
-            mLocalMaterial.Add(mLastSegment.gameObject, segment);
+            List<Material> materials = new() { UnityEngine.Object.Instantiate<Material>(Resources.Load<Material>("Materials/DefaultEntityMaterial")) };
+            mLocalMaterial.Add(mLastSegment.gameObject, materials);
         }
     }
     //==========

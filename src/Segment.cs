@@ -20,7 +20,7 @@ public class Segment
         }
     }
 
-    public Node Endnode
+    public Node EndNode
     {
         get
         {
@@ -75,8 +75,8 @@ public class Segment
 
         // Caps are added only at open ends: the start cap when no segment precedes this one, the
         // end cap when none follows.
-        var fp = (GetFirstParent() == null);
-        var c = (GetChild() == null);
+        var isFirst = (GetFirstParent() == null);
+        var isLast = (GetChild() == null);
 
         mObject.transform.SetParent(mParent?.transform, false);
 
@@ -85,28 +85,28 @@ public class Segment
 
         // Indices 0–3 are the right face and 4–7 the left face: even indices at the bottom, start
         // and end alternating, and indices 2, 3, 6 and 7 raised.
-        Vector3[] pentagon = new Vector3[8];
+        Vector3[] corners = new Vector3[8];
 
-        mStart.GetVertices(rotation, out pentagon[4], out pentagon[0]);
+        mStart.GetVertices(rotation, out corners[4], out corners[0]);
         // Every corner uses the end node's extrude vector, so the whole segment has the end node's
         // height.
-        pentagon[6] = pentagon[4] + mEnd.GetExtrudeVector();
-        pentagon[2] = pentagon[0] + mEnd.GetExtrudeVector();
+        corners[6] = corners[4] + mEnd.GetExtrudeVector();
+        corners[2] = corners[0] + mEnd.GetExtrudeVector();
 
-        mEnd.GetVertices(rotation, out pentagon[5], out pentagon[1]);
-        pentagon[7] = pentagon[5] + mEnd.GetExtrudeVector();
-        pentagon[3] = pentagon[1] + mEnd.GetExtrudeVector();
+        mEnd.GetVertices(rotation, out corners[5], out corners[1]);
+        corners[7] = corners[5] + mEnd.GetExtrudeVector();
+        corners[3] = corners[1] + mEnd.GetExtrudeVector();
 
-        List<Vector3> vertices = new List<Vector3>(pentagon);
+        List<Vector3> vertices = new List<Vector3>(corners);
 
-        if (fp)
+        if (isFirst)
         {
-            vertices.AddRange(new Vector3[] { pentagon[4], pentagon[0], pentagon[6], pentagon[2] });
+            vertices.AddRange(new Vector3[] { corners[4], corners[0], corners[6], corners[2] });
         }
         
-        if (c)
+        if (isLast)
         {
-            vertices.AddRange(new Vector3[] { pentagon[1], pentagon[5], pentagon[3], pentagon[7] });
+            vertices.AddRange(new Vector3[] { corners[1], corners[5], corners[3], corners[7] });
         }
 
         mesh.SetVertices(vertices);
@@ -116,32 +116,32 @@ public class Segment
         // Cap indices begin at 8, after the two side faces. If a start cap is present, the end cap
         // begins at 12.
         int ofsidx = 8;
-        if (fp)
+        if (isFirst)
         {
             triangles.AddRange(new int[] { ofsidx + 0, ofsidx + 3, ofsidx + 1, ofsidx + 0, ofsidx + 2, ofsidx + 3});
             ofsidx += 4;
         }
-        if(c)
+        if(isLast)
         {
             triangles.AddRange(new int[] { ofsidx + 0, ofsidx + 3, ofsidx + 1, ofsidx + 0, ofsidx + 2, ofsidx + 3 });
         }
 
         mesh.SetTriangles(triangles, 0);
 
-        var v1 = Vector3.Cross(pentagon[2] - pentagon[0], pentagon[1]- pentagon[0]).normalized;
-        var v2 = Vector3.Cross(pentagon[7] - pentagon[5], pentagon[4] - pentagon[5]).normalized;
+        var v1 = Vector3.Cross(corners[2] - corners[0], corners[1]- corners[0]).normalized;
+        var v2 = Vector3.Cross(corners[7] - corners[5], corners[4] - corners[5]).normalized;
 
         List<Vector3> normals = new List<Vector3>(new Vector3[] { v1, v1, v1, v1, v2, v2, v2, v2 });
 
-        if (fp)
+        if (isFirst)
         {
-            var v3 = Vector3.Cross(pentagon[6] - pentagon[4], pentagon[0] - pentagon[4]).normalized;
+            var v3 = Vector3.Cross(corners[6] - corners[4], corners[0] - corners[4]).normalized;
             normals.AddRange(new Vector3[] { v3, v3, v3, v3 });
         }
 
-        if(c)
+        if(isLast)
         {
-            var v3 = Vector3.Cross(pentagon[3] - pentagon[1], pentagon[5] - pentagon[1]).normalized;
+            var v3 = Vector3.Cross(corners[3] - corners[1], corners[5] - corners[1]).normalized;
             normals.AddRange(new Vector3[] { v3, v3, v3, v3 });
         }
 
