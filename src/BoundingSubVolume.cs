@@ -124,7 +124,7 @@ public class BoundingSubVolume
 		var normalData = new List<Vector3>();
 		// Each face gets four copies of its normal, in the same face order as vertexData, so there
 		// are 24 normals for 24 vertices.
-		for (int f = 0; f < 6; ++f)
+		for (int f = 0; f < vertexNormal.Length; ++f)
 		{
 			for (int n = 0; n < 4; ++n)
 			{

@@ -112,9 +112,9 @@ public class DefaultGameManager : InputManager
         }
 
         else if (entity is ProceduralEntity) {
-            (entity as ProceduralEntity).SetWallSettings(wallThickness, wallHeight);
             var procEntity = entity as ProceduralEntity;
-            (entity as ProceduralEntity).Set(reticlePosition);
+            procEntity.SetWallSettings(wallThickness, wallHeight);
+            procEntity.Set(reticlePosition);
             // Two nodes at the same point: the first anchors the wall, and the second becomes the
             // last node that dragging moves through SetLastNode.
             procEntity.AddNode(reticlePosition, true);

@@ -76,8 +76,7 @@ public abstract class Entity
         mRoot = new GameObject(saveData.prefabName);
         mLocalSelectionMaterial = Object.Instantiate(EntityManager.SelectionMaterial);
         mLocalMaterial = new Dictionary<GameObject, List<Material>>();
-        // The fallback 2 is never taken here, since mRoot was just created.
-        mLocalLayer = mRoot?.layer ?? 2; // MESH layer
+        mLocalLayer = mRoot.layer;
         Visible = saveData.visible;
         Deletable = saveData.deletable;
         Selectable = saveData.selectable;

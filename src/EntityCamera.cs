@@ -100,8 +100,7 @@ public class EntityCamera {
 
         // No given camera, create one
         if (camera == null) {
-            var newCamera = new GameObject ("EntityCamera").AddComponent<Camera> ();
-            mCamera = newCamera;
+            mCamera = new GameObject ("EntityCamera").AddComponent<Camera> ();
             this.CameraType = type;
 
 

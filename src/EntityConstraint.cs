@@ -88,7 +88,7 @@ public class EntityConstraint {
         /// Bit flags; the default 0b001111 sets the four low bits and leaves the fifth clear.
         /// </summary>
         [HideInInspector]
-        public short crud;  // [red cross delete b] create, read, update, delete, boost
+        public short crud;  // create, read, update, delete, boost
 
         public List<EntityCategory.Category> categories;
 
@@ -146,7 +146,7 @@ public class EntityConstraint {
             mTypes.Add (type);
         }
 
-        mCategory = (EntityCategory)cstrData.categories;
+        mCategory = cstrData.categories;
 
         // Turns each min/max group into a centred Bounds; e.g. x 1..3 gives centre 2 and size 2.
         for (int i = 0; i < cstrData.boundsArray.Length; i += 6) {

@@ -195,8 +195,7 @@ public class EntityManager
     public Entity CreateEntity(Entity.Type type, Entity parent = null, string filepath = null, string prefabName = null, Entity.SaveData saveData = null)
     {
         Type entityType = Array.Find(Assembly.GetExecutingAssembly().GetTypes(), t => t.Name == type.ToString());
-        Entity entity;
-        entity = saveData == null ?
+        Entity entity = saveData == null ?
             (type == Entity.Type.MeshEntity ? Activator.CreateInstance(entityType, filepath) as Entity : Activator.CreateInstance(entityType) as Entity) :
             Activator.CreateInstance(entityType, saveData) as Entity;
         // Name precedence: explicit name, then saved name, then the type name.
