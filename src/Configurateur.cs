@@ -187,9 +187,9 @@ public class Configurateur : DefaultGameManager
 	/// </summary>
 	void BuildThatWall()
 	{
-		foreach(var gameobjectData in wallParts)
+		foreach(var wallPart in wallParts)
 		{
-			mScene.CreateMeshEntityFromGameObject(gameobjectData);
+			mScene.CreateMeshEntityFromGameObject(wallPart);
 		}
 	}
 }

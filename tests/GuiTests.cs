@@ -2,8 +2,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J7, J8, J13, J14, J17, J19-J21: help, toolbox, delete, escape, colour, debug text, font size,
-/// targeting; and the GUI rules they rest on.
+/// Help, toolbox, delete, escape, colour, debug text, font size, targeting; and the GUI rules they
+/// rest on.
 /// </summary>
 public class GuiTests : HostTest
 {

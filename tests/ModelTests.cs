@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J18: glTF models from StreamingAssets and http(s), imported once per URL.
+/// glTF models from StreamingAssets and http(s), imported once per URL.
 /// </summary>
 public class ModelTests : HostTest
 {

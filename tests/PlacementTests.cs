@@ -2,8 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J9-J12, J15, J16: create, select, move, rotate, draw a wall, walk and look; and the placement
-/// rules they rest on.
+/// Create, select, move, rotate, draw a wall, walk and look; and the placement rules they rest on.
 /// </summary>
 public class PlacementTests : HostTest
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J23: the scene test scripts on scene objects.
+/// The scene test scripts on scene objects.
 /// </summary>
 public class SceneScriptTests : HostTest
 {

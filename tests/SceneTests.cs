@@ -3,8 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J1-J6 and J22: start, the three scenes, save and load, static entities; and the scene rules they
-/// rest on.
+/// Start, the three scenes, save and load, static entities; and the scene rules they rest on.
 /// </summary>
 public class SceneTests : HostTest
 {
