@@ -315,8 +315,8 @@ public abstract class Entity
         foreach(Entity child in entity.mChildren) { UpdateRecursive(child); }
     }
     /// <summary>
-    /// Rebuilds materials and layers for go and every descendant GameObject; root supplies the
-    /// selection state, colour and cached materials.
+    /// Rebuilds materials and layers for go and every descendant GameObject; go is styled as
+    /// selected while this entity or root is, and root supplies the colour and cached materials.
     /// </summary>
     private void UpdateHierarchy(GameObject go, Entity root)
     {
@@ -327,7 +327,7 @@ public abstract class Entity
             Material[] materials = new Material[meshrenderer.materials.Length];
             if (root.Selectable) // If entity is selectable
             {
-                if (root.mSelected) // If the entity is selected
+                if (mSelected || root.mSelected) // If this entity or the one that owns go is selected
                 {
                     // Layer 8 marks selected objects.
                     go.layer = 8; // SELECTION layer

@@ -95,7 +95,26 @@ public class PlacementTests : HostTest
         // The grab point is where the ray meets the floor behind the table.
         Near(FloorUnder(to) - FloorUnder(from), Find("Table 0").Position);
         Run("release 0");
-        Assert.Null(Find("Table 0").Parent);
+        Entity table = Find("Table 0");
+        Assert.Null(table.Parent);
+        // A lamp on the table rides with it, and the table stays on the floor under the finger.
+        Vector3 start = table.Position;
+        from = Pixel(start + new Vector3(0, 0.25f, -0.5f));
+        to = Pixel(start + new Vector3(0, 0.25f, -2));
+        // The table is still selected, so these rays reach the floor.
+        Vector3 moved = FloorUnder(to) - FloorUnder(from);
+        Entity lamp = Create("Lamp", start + new Vector3(0, 0.5f, 0.3f));
+        Vector3 onTop = lamp.Position - start;
+        Tap(new Vector3(0, 0, -5));
+        Run($"touch 0 {from.x} {from.y}");
+        for (float z = -1; z >= -2; z -= 0.5f)
+        {
+            Vector2 step = Pixel(start + new Vector3(0, 0.25f, z));
+            Run($"move 0 {step.x} {step.y}");
+        }
+        Run("release 0");
+        Near(start + moved, table.Position);
+        Near(table.Position + onTop, lamp.Position);
     }
 
     [Fact]
