@@ -90,12 +90,12 @@ public class PlacementTests : HostTest
     public void DragMovesTheSelectedEntityAtItsGrabOffset()
     {
         Start(0);
+        Entity table = Find("Table 0");
         Vector2 from = Pixel(new Vector3(0, 0.25f, -0.5f)), to = Pixel(new Vector3(2, 0.25f, -0.5f));
         Run($"touch 0 {from.x} {from.y}", $"move 0 {to.x} {to.y}");
         // The grab point is where the ray meets the floor behind the table.
-        Near(FloorUnder(to) - FloorUnder(from), Find("Table 0").Position);
+        Near(FloorUnder(to) - FloorUnder(from), table.Position);
         Run("release 0");
-        Entity table = Find("Table 0");
         Assert.Null(table.Parent);
         // A lamp on the table rides with it, and the table stays on the floor under the finger.
         Vector3 start = table.Position;
